@@ -7,6 +7,7 @@
  * that PostMapInitialize fills, so it only works after that second step.
  */
 using System.Collections.Generic;
+using Dungeon;
 using UnityEngine;
 
 public class DungeonTile : MonoBehaviour

@@ -2,6 +2,7 @@
  * Keeps the minimap image on the map's current texture and moves the player icon to the walker's
  * normalized position.
  */
+using Dungeon;
 using UnityEngine;
 using UnityEngine.UI;
 

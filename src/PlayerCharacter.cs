@@ -277,10 +277,10 @@ public class PlayerCharacter : MonoBehaviour
     {
         if (_inCover)
         {
-            return "Take cover for the combat!";
+            return "Hunker down for maximum cover";
         }
 
-        return "Hunker down for maximum cover";
+        return "Take cover for the combat!";
     }
 
     public List<Tuple<string, string>> GetPossibleActions()

@@ -252,7 +252,7 @@ public class WalkControl : MonoBehaviour
         // RotateLeft, 5 RotateRight.
         CommandInputEnum c = (CommandInputEnum)command;
         // Turning is handled before the CanInput check, so buttons can rotate the view even
-        // outside InGame or while the menu is open.
+        // outside Free or while the menu is open.
         switch (c)
         {
                 case CommandInputEnum.RotateLeft: 
@@ -293,8 +293,8 @@ public class WalkControl : MonoBehaviour
     {
         get
         {
-            // Walking needs an idle walker, the InGame state and a closed pause menu.
-            return state == StateEnum.Idle && manager.State == GameManager.GameState.InGame && !GameMenuScreen.MenuActive;
+            // Walking needs an idle walker, the Free state and a closed pause menu.
+            return state == StateEnum.Idle && manager.State == GameManager.GameState.Free && !GameMenuScreen.MenuActive;
         }
     }
 
