@@ -259,7 +259,7 @@ public static class Scenes
         soldier.medikitEffect = Effect(name + " medikit", effects, "bandage");
         soldier.grenadeEffect = Effect(name + " grenade", effects, "grenade", 0.5f);
         soldier.radioEffect = Effect(name + " radio", effects, "radio");
-        soldier.airstrikeEffect = Effect(name + " airstrike", effects, "airstrike", 1f);
+        soldier.airstrikeEffect = Effect(name + " airstrike", effects, "airstrike", 1.5f);
         soldier.manDownEffect = Effect(name + " down", effects, "man down");
         return soldier;
     }
@@ -336,7 +336,7 @@ public static class Scenes
     static GameObject Effect(string name, Transform parent, string clip, float delay = 0f)
     {
         var go = Node(name, parent, false);
-        go.AddComponent<DisableAfter>().time = 1.5f;
+        go.AddComponent<DisableAfter>().time = 2f;
         var sound = go.AddComponent<DelayedSoundPlay>();
         sound.source = go.AddComponent<AudioSource>();
         sound.source.clip = Clip(clip);
