@@ -29,7 +29,6 @@ namespace UnityEngine
         public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector2Int : IEquatable<Vector2Int>
@@ -89,7 +88,6 @@ namespace UnityEngine
         public bool Equals(Vector3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
         public override bool Equals(object other) => other is Vector3 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Quaternion
@@ -202,7 +200,8 @@ namespace UnityEngine
 
         public static int Range(int min, int max) => min >= max ? min : _random.Next(min, max);
 
-        public static float Range(float min, float max) => min + (float)_random.NextDouble() * (max - min);
+        public static float Range(float min, float max) =>
+            min + _random.Next(0, int.MaxValue) / (float)(int.MaxValue - 1) * (max - min);
 
         public static Vector2 insideUnitCircle
         {
@@ -239,6 +238,5 @@ namespace UnityEngine
         public static bool operator !=(Color x, Color y) => !(x == y);
         public override bool Equals(object other) => other is Color c && this == c;
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 }

@@ -154,14 +154,14 @@ namespace UnityEngine
     {
     }
 
-    public class AudioSource : Behaviour
+    public class AudioSource : Component
     {
         public AudioClip clip { get; set; }
 
         public void Play() => Engine.Out.WriteLine($"(sound {clip?.name})");
     }
 
-    public class Camera : Behaviour
+    public class Camera : Component
     {
     }
 }

@@ -33,7 +33,7 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.UI
 {
-    public class Graphic : Behaviour
+    public class Graphic : Component
     {
         public Color color { get; set; } = Color.white;
     }
@@ -48,12 +48,12 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
     }
 
-    public class Slider : Behaviour
+    public class Slider : Component
     {
         public float value { get; set; }
     }
 
-    public class Button : Behaviour
+    public class Button : Component
     {
         public UnityEvent onClick { get; } = new UnityEvent();
     }
