@@ -84,7 +84,7 @@ namespace UnityEngine
                 ui = () => Hover(rest);
             else if (word == "menu")
                 ui = () => Menu(rest);
-            else if (Enum.TryParse(line, true, out KeyCode key))
+            else if (line != "" && char.IsLetter(line[0]) && Enum.TryParse(line, true, out KeyCode key))
                 Input.key = key;
             else if (line != "")
                 Out.WriteLine($"(unknown input: {line})");
@@ -105,7 +105,14 @@ namespace UnityEngine
             Time.frameCount++;
             Time.time = Time.frameCount * FrameTime;
             Time.deltaTime = FrameTime;
-            ui?.Invoke();
+            try
+            {
+                ui?.Invoke();
+            }
+            catch (Exception e)
+            {
+                LogException(e);
+            }
 
             var active = Behaviours().Where(b => b.enabledNow).ToList();
             foreach (var b in active.Where(b => b.enabledNow && !b.started))
@@ -411,18 +418,21 @@ namespace UnityEngine
         private static void Deactivate(GameObject go)
         {
             foreach (var b in go.components.OfType<MonoBehaviour>().Where(b => b.enabledNow).ToList())
-            {
-                b.enabledNow = false;
-                foreach (var c in Coroutines.Where(c => ReferenceEquals(c.owner, b)))
-                    c.done = true;
-                Send(b, "OnDisable");
-            }
+                Disable(b);
 
             foreach (var child in go.transform.children.ToList())
             {
                 if (child.gameObject.activeSelf)
                     Deactivate(child.gameObject);
             }
+        }
+
+        private static void Disable(MonoBehaviour b)
+        {
+            b.enabledNow = false;
+            foreach (var c in Coroutines.Where(c => ReferenceEquals(c.owner, b)))
+                c.done = true;
+            Send(b, "OnDisable");
         }
 
         internal static void Destroy(Object obj, bool now)
@@ -450,13 +460,7 @@ namespace UnityEngine
             else if (obj is Component c)
             {
                 if (c is MonoBehaviour b && b.enabledNow)
-                {
-                    b.enabledNow = false;
-                    foreach (var co in Coroutines.Where(co => ReferenceEquals(co.owner, b)))
-                        co.done = true;
-                    Send(b, "OnDisable");
-                }
-
+                    Disable(b);
                 if (c is MonoBehaviour d && d.awoken)
                     Send(d, "OnDestroy");
                 c.destroyed = true;
