@@ -88,7 +88,6 @@ public class CombatTests
         Assert.InRange(Soldier("Ortiz").Hp, 50, 59);
         Assert.Equal(1, Soldier("Hayes").SpecialActions);
         Assert.Matches("Ortiz (hits Charlie|missed)", Lines("click Icon4", "Alpha4"));
-        Assert.True(Unit("Unit U (1, 4)").underCoverFire);
         Assert.Contains("Kowalski threw grenade, causing", Lines("Alpha4"));
     }
 
@@ -126,6 +125,20 @@ public class CombatTests
         Assert.Equal(hp, dreadford.Hp);
         dreadford.AttackPlayer(1.5f, new Vector2Int(5, 6));
         Assert.Equal(hp - 5, dreadford.Hp);
+    }
+
+    [Fact]
+    public void CoveringFireHoldsForOneEnemyTurn()
+    {
+        Mission();
+        Lines(ToContact);
+        var unit = Unit("Unit U (1, 4)");
+        Lines("Alpha3", "Alpha3", "Alpha3");
+        Assert.False(unit.underCoverFire);
+        Lines("Alpha4");
+        Assert.True(unit.underCoverFire);
+        Assert.Contains("Turn 2 started.", Lines("", "", ""));
+        Assert.False(unit.underCoverFire);
     }
 
     [Fact]
