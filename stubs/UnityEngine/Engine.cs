@@ -38,6 +38,8 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
         private static List<MonoBehaviour> _building;
         private static GameObject _hovered;
+        private static string _view;
+        private static string _shownView;
 
         public static void AddScene(string name, Action build)
         {
@@ -56,6 +58,7 @@ namespace UnityEngine
             pendingScene = null;
             quit = false;
             _hovered = null;
+            _view = _shownView = null;
             Build(scene);
         }
 
@@ -182,11 +185,17 @@ namespace UnityEngine
                 }
 
                 LastImage = destination;
+                var p = camera.transform.position;
+                _view = $"(camera at ({p.x:0.#}, {p.y:0.#}, {p.z:0.#}) facing {Mathf.RoundToInt(camera.transform.eulerAngles.y) % 360}, " +
+                        $"image {destination.imageWidth} pixels wide)";
             }
         }
 
         private static void PrintScreen()
         {
+            if (_view != _shownView)
+                Out.WriteLine(_view);
+            _shownView = _view;
             foreach (var text in Behaviours<TextMeshProUGUI>())
             {
                 bool shows = text.gameObject.activeInHierarchy;
