@@ -114,18 +114,11 @@ public class StoryTests
     }
 
     [Fact]
-    public void OutroIsSkippable()
+    public void SkippedOutroLeadsToCreditsThatRollAndRestartWithoutTheMusic()
     {
         Start("Outro");
         Lines(Repeat("Escape", 14));
         Assert.NotNull(Object.FindObjectOfType<CreditsScene>());
-    }
-
-    [Fact]
-    public void CreditsRollAndRestartDropsTheMusic()
-    {
-        Start("Outro");
-        Lines(Repeat("Escape", 14));
         var roll = Named<RectTransform>("Credits");
         float y = roll.anchoredPosition.y;
         Lines("");
