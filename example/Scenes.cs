@@ -111,7 +111,6 @@ public static class Scenes
         // Triggers and units first, so that a trigger's radio sets the state before the game
         // manager looks for contact on the same step.
         var triggers = new List<(PlayerDetector, char)>();
-        var units = new List<CongUnit>();
         for (int row = 0; row < Level.Length; row++)
         {
             for (int x = 0; x < Level[row].Length; x++)
@@ -137,7 +136,7 @@ public static class Scenes
                 }
 
                 if ("UABb".IndexOf(c) >= 0)
-                    units.Add(Unit("Unit " + c + " " + cell, pos, c, cong));
+                    Unit("Unit " + c + " " + cell, pos, c, cong);
             }
         }
 
@@ -264,7 +263,7 @@ public static class Scenes
         return soldier;
     }
 
-    static CongUnit Unit(string name, Vector3 pos, char kind, CongVisual cong)
+    static void Unit(string name, Vector3 pos, char kind, CongVisual cong)
     {
         var unit = Node(name).AddComponent<CongUnit>();
         unit.transform.position = pos;
@@ -282,8 +281,6 @@ public static class Scenes
                     unit.preparedCongs.transform).name = "Hidden cong";
             }
         }
-
-        return unit;
     }
 
     static CongVisual CongPrefab()
