@@ -18,7 +18,7 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        public const float FrameTime = 0.05f;
+        private const float FrameTime = 0.05f;
 
         public static TextWriter Out = Console.Out;
 
