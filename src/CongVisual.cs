@@ -155,7 +155,7 @@ public class CongVisual : MonoBehaviour
     public void ShotHit(int hit)
     {
         Hp -= hit;
-        if (Hp < 0)
+        if (Hp <= 0)
         {
             deadEffect.SetActive(true);
             timer = 0.0f;

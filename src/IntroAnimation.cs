@@ -46,6 +46,7 @@ public class IntroAnimation : MonoBehaviour
         }
         firstSubtitle.gameObject.SetActive(false);
         dietcong.gameObject.SetActive(false);
+        yield return null;
         yield return TypeWriter("Vietnam, 1967\nVietcong tunnels");
         yield return Say(t1, "Don't worry, comrade.");
         yield return Say(t1, "American airplanes can't bomb us here in this tunnel...");
@@ -65,6 +66,7 @@ public class IntroAnimation : MonoBehaviour
 
         screen2.SetActive(false);
         screen3.SetActive(true);
+        yield return null;
         time = 4f;
         while (time > 0)
         {
@@ -88,6 +90,7 @@ public class IntroAnimation : MonoBehaviour
             if (Input.GetKeyDown(KeyCode.Escape) || Input.GetMouseButtonDown(0))
             {
                 typeWriter.text = text;
+                yield return null;
                 yield break;
             }
             time += Time.deltaTime;

@@ -251,8 +251,12 @@ public class WalkControl : MonoBehaviour
         // Command numbers follow the CommandInputEnum order: 0 Left, 1 Right, 2 Up, 3 Back, 4
         // RotateLeft, 5 RotateRight.
         CommandInputEnum c = (CommandInputEnum)command;
-        // Turning is handled before the CanInput check, so buttons can rotate the view even
+        // Turning is handled before the CanInput check, so buttons can rotate an idle walker even
         // outside Free or while the menu is open.
+        if (state != StateEnum.Idle)
+        {
+            return;
+        }
         switch (c)
         {
                 case CommandInputEnum.RotateLeft: 

@@ -16,10 +16,17 @@ public class CombatTests
     public void ContactWithAUnitStartsCombat()
     {
         Mission();
+        var spot = new GameObject("Spot").transform;
+        spot.SetParent(Unit("Unit U (1, 4)").transform);
+        spot.localPosition = new Vector3(0.5f, 0, -0.3f);
+        Unit("Unit U (1, 4)").positions.Add(spot);
         string screen = Lines(ToContact);
         Assert.Contains("(sound contact)", screen);
         Assert.Contains("[Console] COMBAT STARTED!\n    Turn 1 started.", screen);
-        Assert.Equal(3, Unit("Unit U (1, 4)").GetComponentsInChildren<CongVisual>().Length);
+        var congs = Unit("Unit U (1, 4)").GetComponentsInChildren<CongVisual>();
+        Assert.Equal(3, congs.Length);
+        Lines("");
+        Assert.Equal(-0.3f, congs[0].transform.localPosition.z, 3);
         Assert.True(Game.PlayersTurn);
     }
 
@@ -57,6 +64,9 @@ public class CombatTests
     public void SoldiersAreChosenByKeysClicksAndIcons()
     {
         Mission();
+        var hud = Combat.gameObject;
+        hud.SetActive(false);
+        hud.SetActive(true);
         string screen = Lines(ToContact);
         Assert.Contains("[Action1] (1) Shoot", screen);
         Assert.Contains("[Action4] (4) Airstrike", screen);
@@ -224,6 +234,9 @@ public class CombatTests
     public void WipedSquadEndsTheGame()
     {
         Mission();
+        var gameOver = Named<GameOverScreen>("GameOver").gameObject;
+        gameOver.SetActive(false);
+        gameOver.SetActive(true);
         Lines(ToContact);
         foreach (var p in Game.players)
             p.Hp = 1;
@@ -234,6 +247,8 @@ public class CombatTests
         Assert.Contains("[Icon4KIA]", screen);
         Assert.Contains("TEAM ANNIHILATED!", screen);
         Assert.Contains("[GameOverScreen]", screen);
+        Assert.DoesNotContain("Error:", screen);
+        Assert.DoesNotContain("started.", screen.Substring(screen.IndexOf("TEAM ANNIHILATED!")));
         Assert.Equal(0f, Named<PlayerIcon>("Icon1").hpSlider.value);
 
         var ended = Game;

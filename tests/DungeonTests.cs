@@ -22,6 +22,12 @@ public class DungeonTests
         Assert.Equal(90f, Walker.transform.eulerAngles.y, 2);
         Lines("click TurnLeft", "click Up");
         Assert.Equal(new Vector2Int(1, 1), Walker.Coords);
+
+        Walker.ButtonInput((int)WalkControl.CommandInputEnum.Up);
+        Walker.ButtonInput((int)WalkControl.CommandInputEnum.RotateLeft);
+        Lines("");
+        Assert.Equal(new Vector3(2, 0, 4), Walker.transform.position);
+        Assert.True(Tile(1, 3).visited);
     }
 
     [Theory]

@@ -22,7 +22,7 @@ public class StoryTests
     public void EscapeOrClickSkipsEachIntroStep()
     {
         Start("Intro");
-        Lines("", "", "Escape", "click", "Escape", "Escape", "click");
+        Lines("", "", "Escape", "click", "Escape", "Escape", "click", "Escape");
         Assert.NotNull(Game);
     }
 
@@ -76,6 +76,8 @@ public class StoryTests
 
         screen = Lines("D", "W", "W", "W", "click OK", "click OK", "S");
         Assert.Contains("we see a lot of Charlie", screen);
+        Assert.Contains("Gained airstrike", screen);
+        Assert.Equal(airstrikes + 2, Soldier("Dreadford").SpecialActions);
         Fight();
         screen = Lines("W", "W", "W");
         Assert.Contains("This is entrance to the tunnels. We must find the bomb first.", screen);

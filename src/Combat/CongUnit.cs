@@ -33,7 +33,7 @@ namespace Combat
                 Vector2 pos;
                 if (idx < positions.Count)
                 {
-                    pos = new Vector2(positions[idx].localPosition.x, positions[idx].localPosition.y);
+                    pos = new Vector2(positions[idx].localPosition.x, positions[idx].localPosition.z);
                     idx++;
                 }
                 else
@@ -129,7 +129,7 @@ namespace Combat
             for (int i = 0; i < _congs.Count; i++)
             {
                 var c = _congs[i];
-                if (c.Hp > 0)
+                if (c.Hp > 0 && GameManager.Instance.State != GameManager.GameState.GameOver)
                 {
                     bool waiting = true;
                     c.Attack(() => { waiting = false; });

@@ -36,10 +36,18 @@ namespace Dungeon
                 instance = Instantiate(prefab.gameObject, DungeonTile.GetTilePosition(coords), 
                     Quaternion.identity, tilesParent);
             }
+            else
+            {
+                return null;
+            }
             
             var newTile = instance.GetComponent<DungeonTile>();
             newTile.Initialize(this);
             AddTile(newTile, coords);
+            if (performPostInit)
+            {
+                newTile.PostMapInitialize();
+            }
             return newTile;
         }
 
@@ -77,8 +85,8 @@ namespace Dungeon
 
         private void UpdateMinimap()
         {
-            var w = maxX - minX;
-            var h = maxY - minY;
+            var w = maxX - minX + 1;
+            var h = maxY - minY + 1;
             var size = Mathf.Max(w, h);
             if (size < 16)
             {

@@ -168,6 +168,7 @@ namespace Dungeon
 
         public void OnHugeCongArmy()
         {
+            AddAirStrike();
             SimpleComm(new[]
             {
                 "{0}: Brothel Six, we see a lot of Charlie. Not sure if we can get over them. Over.",
@@ -416,7 +417,7 @@ namespace Dungeon
                 }
             }
 
-            if (_combatCongs.Count > 0)
+            if (_combatCongs.Count > 0 && State != GameState.GameOver)
                 StartTurn(false);
         }
 
@@ -462,10 +463,9 @@ namespace Dungeon
                 {
                     team_wiped = false;
                 }
-                else
+                else if (livePlayers.Remove(p))
                 {
                     Ui.ConsoleWindow.Instance.AddMessage($"{p.characterName} KIA!");
-                    livePlayers.Remove(p);
                 }
             }
 

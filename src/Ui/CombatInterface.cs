@@ -105,7 +105,7 @@ namespace Ui
             }
         }
 
-        void OnDisable()
+        void OnDestroy()
         {
             foreach (PlayerIcon icon in icons)
             {

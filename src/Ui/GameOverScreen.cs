@@ -1,7 +1,7 @@
 /*
  * Shows the game-over screen when the GameManager reports the GameOver state and offers restart
  * and, outside WebGL, quit. The script waits for the GameManager to exist before subscribing and
- * unsubscribes on disable.
+ * unsubscribes on destroy.
  */
 using System.Collections;
 using Dungeon;
@@ -40,7 +40,7 @@ namespace Ui
             screen.SetActive(true);
         }
 
-        void OnDisable()
+        void OnDestroy()
         {
             if (Dungeon.GameManager.Instance != null)
             {
