@@ -16,14 +16,15 @@ public class CombatTests
     public void ContactWithAUnitStartsCombat()
     {
         Mission();
+        var unit = Unit("Unit U (1, 4)");
         var spot = new GameObject("Spot").transform;
-        spot.SetParent(Unit("Unit U (1, 4)").transform);
+        spot.SetParent(unit.transform);
         spot.localPosition = new Vector3(0.5f, 0, -0.3f);
-        Unit("Unit U (1, 4)").positions.Add(spot);
+        unit.positions.Add(spot);
         string screen = Lines(ToContact);
         Assert.Contains("(sound contact)", screen);
         Assert.Contains("[Console] COMBAT STARTED!\n    Turn 1 started.", screen);
-        var congs = Unit("Unit U (1, 4)").GetComponentsInChildren<CongVisual>();
+        var congs = unit.GetComponentsInChildren<CongVisual>();
         Assert.Equal(3, congs.Length);
         Lines("");
         Assert.Equal(-0.3f, congs[0].transform.localPosition.z, 3);
