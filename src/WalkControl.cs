@@ -149,48 +149,47 @@ public class WalkControl : MonoBehaviour
     {
         // Input offsets are relative to the view, and rotating them by the facing turns them into
         // grid offsets, e.g. forward (0, 1) while facing 1 becomes (1, 0), one cell east.
-        Vector3 opt = new Vector3(x, 0, y);
+        Vector3 offset = new Vector3(x, 0, y);
 
         switch (currentRot)
         {
             case 1:
-                opt = r1 * opt;
+                offset = r1 * offset;
                 break;
             case 2:
-                opt = r2 * opt;
+                offset = r2 * offset;
                 break;
             case 3:
-                opt = r3 * opt;
+                offset = r3 * offset;
                 break;
         }
         
         // Rounding removes the floating-point error of the quaternion rotation, so the offset is
         // an exact unit step.
-        int tx = Mathf.RoundToInt(opt.x);
-        int ty = Mathf.RoundToInt(opt.z);
+        int tx = Mathf.RoundToInt(offset.x);
+        int ty = Mathf.RoundToInt(offset.z);
 
-        Vector2Int newCoords = new Vector2Int(tx, ty);
+        Vector2Int moveVector = new Vector2Int(tx, ty);
 
         timer = 0;
         // Grid cells are two world units apart, matching DungeonTile.GetTilePosition.
         start = new Vector3(2 * Coords.x, 0, 2 * Coords.y);
         
         // collision
-        if (!map.CanWalk(Coords, newCoords) || !manager.CanWalk(Coords, newCoords))
+        if (!map.CanWalk(Coords, moveVector) || !manager.CanWalk(Coords, moveVector))
         {
             // A blocked step moves only a quarter cell, 0.5 of the 2-unit spacing, toward the wall
             // and leaves Coords unchanged.
             state = StateEnum.WrongWalk;
             
-            target = start + 0.5f * opt;
+            target = start + 0.5f * offset;
         }
         else
         {
-            target = start + 2f * opt;
+            target = start + 2f * offset;
             state = StateEnum.Walking;
 
-            // newCoords is an offset, not a position, so it is added to the current cell.
-            Coords += newCoords;
+            Coords += moveVector;
         }
     }
 
@@ -272,7 +271,6 @@ public class WalkControl : MonoBehaviour
             return;
         }
         
-        c = (CommandInputEnum)command;
         switch (c)
         {
             case CommandInputEnum.Left:
