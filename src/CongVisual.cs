@@ -185,12 +185,12 @@ public class CongVisual : MonoBehaviour
             yield return null;
         }
         shootEffect.SetActive(true);
-        float defenseRoll = 0.7f;
+        float chanceToHit = 0.7f;
         if (_unit.underCoverFire)
         {
-            defenseRoll = 0.5f;
+            chanceToHit = 0.5f;
         }
-        GameManager.Instance.AttackRandomCharacter(defenseRoll, new Vector2Int(1, 8));
+        GameManager.Instance.AttackRandomCharacter(chanceToHit, new Vector2Int(1, 8));
         _state = CongState.Shooting;
         congSprite.sprite = congShooting;
         for (float time = 0.0f; time < 0.5f; time += Time.deltaTime)

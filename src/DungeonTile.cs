@@ -136,9 +136,8 @@ public class DungeonTile : MonoBehaviour
         {
             GameObject obj = randomItems[Random.Range(0, randomItems.Count)];
             float range = 0.4f;
-            // Despite its name this is a local position: x and z lie within 0.4 of the tile centre
-            // and y lies between randomDepth and 0.
-            Vector3 rot = new Vector3(Random.Range(-range, range), Random.Range(randomDepth, 0), Random.Range(-range, range));
+            // x and z lie within 0.4 of the tile centre and y lies between randomDepth and 0.
+            Vector3 localPos = new Vector3(Random.Range(-range, range), Random.Range(randomDepth, 0), Random.Range(-range, range));
 
             Transform parent = randomRoot != null ? randomRoot : transform;
 
@@ -149,7 +148,7 @@ public class DungeonTile : MonoBehaviour
             {
                 go = Instantiate(obj);
                 go.transform.parent = parent;
-                go.transform.localPosition = rot;
+                go.transform.localPosition = localPos;
                 if (randomRotation)
                 {
                     go.transform.localEulerAngles = new Vector3(0, Random.Range(0f, 360f), 0);
