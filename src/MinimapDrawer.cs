@@ -22,7 +22,7 @@ public class MinimapDrawer : MonoBehaviour
     {
         // An extreme starting value, so the first Update places the icon for any ordinary
         // position.
-        lastPos = (Vector2)new Vector2Int(int.MinValue, int.MinValue);
+        lastPos = new Vector2Int(int.MinValue, int.MinValue);
     }
 
 	void Update () 

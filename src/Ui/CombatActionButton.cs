@@ -36,9 +36,9 @@ namespace Ui
 
         void Update()
         {
-            // The KeyCode values of the digit keys equal their characters, so index 0 maps to
-            // Alpha1 and index 2 to Alpha3; keys are only polled while the button is active.
-            if (Input.GetKeyDown((KeyCode)('1' + index)))
+            // Index 0 maps to Alpha1 and index 2 to Alpha3; keys are only polled while the button
+            // is active.
+            if (Input.GetKeyDown(KeyCode.Alpha1 + index))
             {
                 OnPressed();
             }
