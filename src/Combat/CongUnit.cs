@@ -98,9 +98,9 @@ namespace Combat
             {
                 if (UnityEngine.Random.Range(0f, 1f) <= hit)
                 {
-                    int dd = UnityEngine.Random.Range(damage.x, damage.y);
-                    c.ShotHit(dd);
-                    dmg += dd;
+                    int damageDealt = UnityEngine.Random.Range(damage.x, damage.y);
+                    c.ShotHit(damageDealt);
+                    dmg += damageDealt;
                 }
             }
 
@@ -112,9 +112,9 @@ namespace Combat
             if (UnityEngine.Random.Range(0f, 1f) > hit)
                 return 0;
             var randomCong = _congs[UnityEngine.Random.Range(0, _congs.Count)];
-            int dd = UnityEngine.Random.Range(damage.x, damage.y);
-            randomCong.ShotHit(dd);
-            return dd;
+            int damageDealt = UnityEngine.Random.Range(damage.x, damage.y);
+            randomCong.ShotHit(damageDealt);
+            return damageDealt;
         }
 
         public void DoTurn(Action onFinished)
